@@ -117,7 +117,7 @@ namespace NormeLor.Service.Plugin.Interface.Implementation
                     {
                         result.Code = secResultModel.Value.Data?.access_token ?? string.Empty;
                         result.Id = secResultModel.Value.Data?.expires_in ?? 7200;
-                        result.Msg = DateTime.Now.AddMilliseconds(result.Id).ToString();
+                        result.Msg = DateTime.Now.AddSeconds(result.Id).ToString();
                         result.Success = true;
                         return result;
                     }
@@ -137,7 +137,7 @@ namespace NormeLor.Service.Plugin.Interface.Implementation
                 {
                     result.Code = selectResult.Data?.access_token ?? string.Empty;
                     result.Id = selectResult.Data?.expires_in ?? 7200;
-                    result.Msg = DateTime.Now.AddMilliseconds(result.Id).ToString();
+                    result.Msg = DateTime.Now.AddSeconds(result.Id).ToString();
                     result.Success = true;
                 }
                 else
