@@ -69,10 +69,13 @@ namespace NormeLor.Service.Plugin.Interface.Tests
             var call = await provider.GetRequiredService<INormeLorBaseService>().HttpAsync<JsonElement>(HttpMethodStatus.Get, "/api/Orders", null!, token.Code);
             Assert.True(call.Success, call.Msg);
 
-            // 签名被拒后改用查询字符串，其拒绝理由带回 Msg
+            // 签名被拒时不降级为查询字符串（Appsecret 不进 URL），签名的拒绝理由带回 Msg
             var refused = tokenService.ShowAccessToken(config.AppId!, "wrong-secret");
             Assert.False(refused.Success);
-            Assert.Equal("AppId or Appsecret is wrong", refused.Msg);
+            Assert.Equal("I-Sign is wrong", refused.Msg);
+
+            // 未配置 Appsecret 时用查询字符串模式
+            Assert.Equal("AppId or Appsecret is wrong", tokenService.ShowAccessToken(config.AppId!, string.Empty).Msg);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace NormeLor.Service.Plugin.Interface.Implementation
                 if (string.IsNullOrEmpty(token))
                 {
                     var tokenResult = await normeLorTokenService.ShowAccessTokenRedisAsync();
-                    accessToken = tokenResult.Code;
+                    accessToken = tokenResult.Success ? tokenResult.Code : string.Empty;
                 }
 
                 string json = httpMethod == HttpMethodStatus.Get || Post == null ? string.Empty : Post.Serialize();

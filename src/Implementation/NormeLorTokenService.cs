@@ -121,15 +121,19 @@ namespace NormeLor.Service.Plugin.Interface.Implementation
                         result.Success = true;
                         return result;
                     }
+                    result.Msg = secResultModel?.Value?.Msg ?? secResultModel?.Msg ?? "获取 Token 失败";
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogWarning("通过 HMAC-SHA256 签名获取 Token 出现异常，准备尝试兼容模式: {Message}", ex.Message);
+                    _logger.LogWarning("通过 HMAC-SHA256 签名获取 Token 出现异常: {Message}", ex.Message);
+                    result.Msg = ex.Message;
                 }
+                // 有 Appsecret 时不降级为查询字符串模式，以免 Appsecret 出现在 URL 中
+                return result;
             }
 
-            // 兼容传统 ?AppId=xxx&Appsecret=xxx 查询字符串模式
-            var resultModel = WebBaseTHelper.HttpClientGet<NormeLorTokenReqly>($"{baseUrl}/api/Token/Show/?AppId={AppId}&Appsecret={Appsecret}");
+            // 兼容传统 ?AppId=xxx&Appsecret=xxx 查询字符串模式（未配置 Appsecret 时）
+            var resultModel = WebBaseTHelper.HttpClientGet<NormeLorTokenReqly>($"{baseUrl}/api/Token/Show/?AppId={Uri.EscapeDataString(AppId)}&Appsecret={Uri.EscapeDataString(Appsecret)}");
             if (resultModel != null && resultModel.Success && resultModel.Value != null)
             {
                 var selectResult = resultModel.Value;
