@@ -82,8 +82,6 @@ namespace NormeLor.Service.Plugin.Interface.Implementation
 
         public ResultBaseModel ShowAccessToken(string AppId = "", string Appsecret = "")
         {
-            ResultBaseModel result = new ResultBaseModel();
-
             return AccessToken(AppId, Appsecret);
         }
 
